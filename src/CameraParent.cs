@@ -93,7 +93,7 @@ public class CameraParent : MonoBehaviour
         { };
     }
 
-    public static void MoveToPresetLocation(LocationName presetPosition, float time)
+    public static void MoveToPresetLocation(LocationName presetPosition, float time = 1f)
     {
         // Needs an instance; called before any Awake, instance.DefaultEase throws.
         MoveToPresetLocation(presetPosition, time, instance.DefaultEase);

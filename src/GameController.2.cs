@@ -131,5 +131,3 @@ SetEmission(false);
 m_Animator.SetBool(ZoomKey, false);
 }
 }
-
-public enum ButtonType { Advance, Tick };

@@ -92,6 +92,7 @@ public class StateRunner : MonoBehaviour {
     }
 
     public void setIsSimulating(bool simulating) {
+        isSimulating = simulating;
     }
 
     // There are two steps involved:

@@ -9,11 +9,3 @@ BuildIn,
 StartBuildOut,
 EndBuildOut
 }
-
-/// <summary>
-/// Carries the title state to TitleStateChange listeners.
-/// </summary>
-public class TitleBuildArgs : EventArgs
-{
-public TitleBuildState State;
-}
