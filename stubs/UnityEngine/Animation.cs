@@ -130,19 +130,14 @@ namespace UnityEngine
     public class AnimationCurve
     {
         [SerializeField] float t0, v0, t1, v1;
-        [SerializeField] bool ease;
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve { t0 = timeStart, v0 = valueStart, t1 = timeEnd, v1 = valueEnd };
 
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve { t0 = timeStart, v0 = valueStart, t1 = timeEnd, v1 = valueEnd, ease = true };
+            new AnimationCurve { t0 = timeStart, v0 = valueStart, t1 = timeEnd, v1 = valueEnd };
 
         public float Evaluate(float time)
         {
             float u = t1 > t0 ? Mathf.Clamp01((time - t0) / (t1 - t0)) : 1f;
-            if (ease)
-                u = u * u * (3f - 2f * u);
+            u = u * u * (3f - 2f * u);
             return v0 + (v1 - v0) * u;
         }
     }

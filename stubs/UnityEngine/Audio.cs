@@ -22,7 +22,6 @@ namespace UnityEngine
 
     public sealed class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
         public void PlayOneShot(AudioClip clip) => isPlaying = true;

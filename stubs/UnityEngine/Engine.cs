@@ -351,7 +351,6 @@ namespace UnityEngine
         internal static double t, rt;
         public static float deltaTime { get; internal set; }
         public static float time => (float)t;
-        public static float realtimeSinceStartup => (float)rt;
     }
 
     public class YieldInstruction { }

@@ -26,7 +26,6 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         [SerializeField] float m_SimulationSpeed = 1f;
-        public bool isPlaying { get; private set; }
 
         public struct MainModule
         {
@@ -35,8 +34,8 @@ namespace UnityEngine
         }
 
         public MainModule main => new MainModule { system = this };
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
         public void Clear() { }
     }
 }
