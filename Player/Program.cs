@@ -86,7 +86,12 @@ static class Program
 					case "click": if (!Player.Click(arg)) Console.WriteLine("No button " + arg); break;
 					case "pause": Engine.Broadcast("OnApplicationPause", true); break;
 					case "resume": Engine.Broadcast("OnApplicationPause", false); break;
-					case "wait": holdUntil = clock.Elapsed.TotalSeconds + double.Parse(arg, CultureInfo.InvariantCulture); break;
+					case "wait":
+						double seconds;
+						if (!double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+							goto default;
+						holdUntil = clock.Elapsed.TotalSeconds + seconds;
+						break;
 					case "quit": Quit(); return;
 					default: Console.WriteLine("Commands: look, click N|Name, pause, resume, wait SECONDS, quit"); break;
 				}

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using Elroro.Data;
 
 /// <summary>
-/// One answer button per choice, made from a template. A click raises OnAnswerChosen.
+/// One answer button per choice, made from a template. A click disables every answer and raises OnAnswerChosen.
 /// </summary>
 public class ChallengeQuestions : MonoBehaviour {
 
@@ -18,7 +18,13 @@ public class ChallengeQuestions : MonoBehaviour {
 			answer.GetComponent<Text>().text = choice.answer;
 			answer.SetActive(true);
 			ElroroButton button = answer.GetComponent<ElroroButton>();
-			button.Clicked += (a,b) => OnAnswerChosen(this, new ResolveChoiceArgs(choice.id, choice));
+			button.Clicked += (a,b) => {
+				// One answer per question: the others stop answering once one is chosen.
+				foreach(ElroroButton other in m_AnswerTemplate.transform.parent.GetComponentsInChildren<ElroroButton>()) {
+					other.SetEnabled(false);
+				}
+				OnAnswerChosen(this, new ResolveChoiceArgs(choice.id, choice));
+			};
 			button.Activate();
 		}
 	}

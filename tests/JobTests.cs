@@ -208,6 +208,7 @@ public class JobTests {
         var s = Play.Runner.Game.CurrentState;
         var before = (s.BankBalance, s.DebtBalance);
         Play.Click("Answer(Clone)"); // 101: pay down debt
+        Assert.False(Player.Click("Answer(Clone)")); // the other answers no longer answer
         Assert.Equal((before.BankBalance - 50000, before.DebtBalance - 50000), (s.BankBalance, s.DebtBalance));
         Assert.Equal(101, Play.Runner.Game.ChoicePoints[0].DecisionId);
         Assert.Equal(Data.GetChoiceById(101).reaction, Play.Text("ReactionText"));
