@@ -146,24 +146,13 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && v is long l ? (int)l : defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
 
-        public static void SetString(string key, string value)
-        {
-            Values[key] = value;
-            Save();
-        }
+        public static void SetString(string key, string value) => Values[key] = value;
 
-        public static void SetInt(string key, int value)
-        {
-            Values[key] = (long)value;
-            Save();
-        }
+        public static void SetInt(string key, int value) => Values[key] = (long)value;
 
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-            Save();
-        }
+        public static void DeleteKey(string key) => Values.Remove(key);
 
+        // As in Unity, changes reach the file on Save.
         public static void Save() => System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(Values));
     }
 
