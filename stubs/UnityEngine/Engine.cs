@@ -46,7 +46,6 @@ namespace UnityEngine
             frame++;
             Time.deltaTime = deltaTime;
             Time.t += deltaTime;
-            Time.rt += deltaTime;
             List<MonoBehaviour> todo;
             while ((todo = Behaviours().Where(b => !b.started).ToList()).Count > 0)
                 foreach (MonoBehaviour b in todo)
@@ -348,7 +347,7 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double t, rt;
+        internal static double t;
         public static float deltaTime { get; internal set; }
         public static float time => (float)t;
     }
@@ -427,11 +426,12 @@ namespace UnityEngine
         public override bool keepWaiting => predicate();
     }
 
+    // Without a time scale, real time is game time.
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly double until;
-        public WaitForSecondsRealtime(float time) => until = Time.rt + time;
-        public override bool keepWaiting => Time.rt < until;
+        public WaitForSecondsRealtime(float time) => until = Time.t + time;
+        public override bool keepWaiting => Time.t < until;
     }
 
     public class AsyncOperation : YieldInstruction
