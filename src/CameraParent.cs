@@ -70,6 +70,8 @@ public class CameraParent : MonoBehaviour
 
     private static CameraParent instance;
     private static LocationName currentTargetLocation;
+    // The move under way; a new move stops it, so only the newest move reports arrival.
+    private Coroutine currentMove;
 
 	void Awake()
 	{
@@ -142,14 +144,18 @@ public class CameraParent : MonoBehaviour
         if (instance != null)
         {
             OnBeganMoveTo(instance, new ReachedNewPositionArgs(position, currentTargetLocation));
-            instance.StartCoroutine(instance.ExecuteMove(position, rotation, time, ease));
+            if (instance.currentMove != null)
+            {
+                instance.StopCoroutine(instance.currentMove);
+            }
+            instance.currentMove = instance.StartCoroutine(instance.ExecuteMove(position, rotation, time, ease));
         }
     }
 
     IEnumerator ExecuteMove(Vector3 position, Quaternion rotation, float time, Ease ease)
     {
-        // Starts from the current pose, so a move started during another begins wherever the
-        // camera is.
+        // Starts from the current pose, so a move started during another stops it and begins
+        // wherever the camera is.
         Vector3 startingPosition = transform.position;
         Quaternion startingRotation = transform.rotation;
 

@@ -73,6 +73,15 @@ CameraParent.OnBeganMoveTo += CameraWillMove;
 m_GameController.OnCharacterChosen += CharacterChosen;
 }
 
+// The static camera events outlive this object, so its handlers go with it.
+private void OnDestroy()
+{
+CameraParent.OnReachedNewPosition -= CameraMoved;
+CameraParent.OnBeganMoveTo -= CameraWillMove;
+m_GameController.OnCharacterChosen -= CharacterChosen;
+m_GameController.OnInteractionComplete -= InteractionComplete;
+}
+
 private void CharacterChosen(object sender, Elroro.Data.CharacterChoiceArgs e)
 {
 Debug.Log("character chosen, adjusting thought bubble");

@@ -182,8 +182,10 @@ public class GameController : MonoBehaviour
                     queuedStatusUpdate = CurrentChallenge.introAnim;
                     bPreStatusUpdatePlayed = true;
 
-                    // Wait on camerea movement to launch the update
+                    // Wait on camerea movement to launch the update; Running keeps other callers
+                    // from launching it before the camera arrives.
                     CameraParent.OnReachedNewPosition+=LaunchStatusUpdateAfterCameraMove;
+                    currentState = AppState.Running;
                 }
                 else
                 {
@@ -624,6 +626,7 @@ public class GameController : MonoBehaviour
         if (choiceData == null)
         {
             // Oops
+            CurrentChallenge = null;
             currentState = AppState.Waiting;
             return;
         }

@@ -129,8 +129,8 @@ public class GameParams {
         return ttl;
     }
     public bool SetupPhaseComplete() {
-        // Exactly 3, so this is false again once a fourth challenge is answered.
-        return ChallengesComplete() == 3;
+        // True from the third answered challenge on.
+        return ChallengesComplete() >= 3;
     }
 }
 

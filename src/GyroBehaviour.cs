@@ -3,7 +3,8 @@ using UnityEngine;
 public class GyroBehaviour : MonoBehaviour
 {
     Quaternion baseRotation;
-    Quaternion gyroBaseRotation;
+    // NaN until the first Update takes the device's attitude as the reference.
+    Quaternion gyroBaseRotation = new Quaternion(float.NaN, float.NaN, float.NaN, float.NaN);
 
     float resetTime = 1.5f;
     float rotationWeight = 0.05f;
@@ -33,7 +34,7 @@ public class GyroBehaviour : MonoBehaviour
     void GyroModifyCamera()
     {
         // Only 5% of the tilt relative to the reference is blended onto baseRotation.
-        transform.localRotation = Quaternion.Slerp(baseRotation, GyroToUnity(Input.gyro.attitude * Quaternion.Inverse(gyroBaseRotation)), rotationWeight);
+        transform.localRotation = Quaternion.Slerp(baseRotation, baseRotation * GyroToUnity(Input.gyro.attitude * Quaternion.Inverse(gyroBaseRotation)), rotationWeight);
     }
 
     private static Quaternion GyroToUnity(Quaternion q)

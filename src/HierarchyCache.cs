@@ -103,7 +103,7 @@ public class HierarchyCache
                 entry.Value.rigidbody.isKinematic = !simulating;
                 entry.Value.rigidbody.useGravity = simulating;
                 // Layers are looked up by name; if a layer is absent NameToLayer returns -1.
-                entry.Key.gameObject.layer = simulating ? LayerMask.NameToLayer("Default") : LayerMask.NameToLayer("NoCollision");
+                entry.Value.duplicate.gameObject.layer = simulating ? LayerMask.NameToLayer("Default") : LayerMask.NameToLayer("NoCollision");
             }
         }      
     }

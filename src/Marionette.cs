@@ -145,9 +145,9 @@ public class Marionette : MonoBehaviour
         Gizmos.DrawSphere(gameObject.transform.TransformPoint(new Vector3(0, 0, armWidth)), radius);
 
         Gizmos.color = new Color(1, 0, 0, alpha);
-        // These markers put legWidth on the Z axis, while the real foot anchors use the X axis.
-        Gizmos.DrawSphere(gameObject.transform.TransformPoint(new Vector3(legOffset, 0, -legWidth)), radius);
-        Gizmos.DrawSphere(gameObject.transform.TransformPoint(new Vector3(legOffset, 0, legWidth)), radius);
+        // The foot anchors sit legWidth either side of the leg parent along X.
+        Gizmos.DrawSphere(gameObject.transform.TransformPoint(new Vector3(legOffset - legWidth, 0, 0)), radius);
+        Gizmos.DrawSphere(gameObject.transform.TransformPoint(new Vector3(legOffset + legWidth, 0, 0)), radius);
 
     }
 

@@ -4,8 +4,8 @@ using UnityEngine;
 public class PostProcessing : MonoBehaviour
 {
     /// <summary>
-    /// Height of the mirror plane; written into the reflection matrix's y translation every frame
-    /// before rendering.
+    /// Height of the mirror plane; twice it is written into the reflection matrix's y translation
+    /// every frame before rendering, so y maps to 2 * PlaneHeight - y.
     /// </summary>
     [SerializeField][Range(-2f, 2f)] private float PlaneHeight;
 
@@ -65,10 +65,23 @@ public class PostProcessing : MonoBehaviour
 
         bReflectionsDisabled = true;
 
-        reflectionCamera.targetTexture = null;
+        if(reflectionCamera != null)
+            reflectionCamera.targetTexture = null;
         colorTarget.Release();
         depthTarget.Release();
-        reflectionCamera.gameObject.SetActive(false);
+        if(reflectionCamera != null)
+            reflectionCamera.gameObject.SetActive(false);
+    }
+
+    void OnDestroy()
+    {
+        // The event is static and the targets are GPU memory, so both go with this object.
+        AdaptiveQuality.OnFpsTooLow -= DisableReflections;
+        if(colorTarget != null)
+        {
+            colorTarget.Release();
+            depthTarget.Release();
+        }
     }
 
     void AllocateRenderTarget()
@@ -117,7 +130,7 @@ public class PostProcessing : MonoBehaviour
             AllocateRenderTarget();
         }
 
-        reflectionTransformation.m13 = PlaneHeight;
+        reflectionTransformation.m13 = 2 * PlaneHeight;
 
         Camera.main.depthTextureMode = DepthTextureMode.Depth;
 

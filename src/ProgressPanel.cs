@@ -47,8 +47,8 @@ public class ProgressPanel : MonoBehaviour {
 					float dist = Mathf.Abs( x + lp.x);
 					Color c = im.color;
 					// Alpha fades with a pill's distance from centre. A pill 100 units away gets
-					// 0.6^1.1 ≈ 0.57.
-					c.a = Mathf.Pow( (1.0f - dist / 250.0f ), 1.1f );
+					// 0.6^1.1 ≈ 0.57; one 250 or more away gets 0.
+					c.a = Mathf.Pow( Mathf.Max( 0.0f, 1.0f - dist / 250.0f ), 1.1f );
 					im.color = c;
 				}
 			}

@@ -240,8 +240,9 @@ public class StateRunner : MonoBehaviour {
                     // End reached, the first time we've reached it. Calculate outcome.
                     EndReached = true;
                     // Runs only the first time Empty is seen, so the outcome and finish event are
-                    // raised once per Initialize.
-                    CalculateOutcome(Game, Data, CurrentState());
+                    // raised once per Initialize. The outcome takes the final simulated state, not
+                    // the one interpolated for the last frame.
+                    CalculateOutcome(Game, Data, Game.CurrentState);
                 
                     SimulationFinished(this, new SaveEventArgs(Game));
                     // The outcome path has already saved, so pending requests are dropped.

@@ -70,7 +70,7 @@ public class StatusUpdate : MonoBehaviour
         bIsStatusUpdating = true;
         updatesToPlay = 1;
         updatesPlayed = 0;
-        if (data.propId != null)
+        if (data.propId != 0)
         {
             // With a prop, two reaction-finished callbacks are needed before the update counts as
             // done.

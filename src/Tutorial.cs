@@ -37,7 +37,7 @@ public class Tutorial : MonoBehaviour {
 	public void Initialize(string[] introTexts) {
 		IntroTexts = introTexts;
 		// Initialize and Start may run in either order. Whichever runs with the texts present
-		// shows the first page, and the CurrentText check stops a second copy.
+		// shows the first page, and the CurrentText and ChallengeIntro checks stop a second copy.
 		if(CurrentText == null) {
 			TransitionToNextPage();
 		}
@@ -45,8 +45,10 @@ public class Tutorial : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		m_ContinueButton.Clicked += Next;
-		if(CurrentText == null && IntroTexts != null)
+		// A challenge intro already shown takes no Continue.
+		if(ChallengeIntro == null)
+			m_ContinueButton.Clicked += Next;
+		if(CurrentText == null && ChallengeIntro == null && IntroTexts != null)
 			TransitionToNextPage();
 		
 	}

@@ -226,13 +226,15 @@ public class JobTests {
 
     [Fact]
     public void Job07_TimerShowsTimeToNextChallenge() {
-        var g = Play.Saved(3, 3, 4 * Play.Hour);
-        Play.Boot(g);
-        Assert.True(Play.Until(() => Play.Text("TimeText") != ""));
-        Play.Run(0.5f);
-        var left = TimeSpan.FromMilliseconds(g.ChoicePoints[3].ForTime - Play.Now);
-        Assert.InRange(TimeSpan.Parse(Play.Text("TimeText")), left - TimeSpan.FromSeconds(3), left + TimeSpan.FromSeconds(1));
-        Assert.Equal("Warm-up done! Next challenge in", Play.Text("CaptionText"));
+        foreach (int answered in new[] { 3, 4 }) { // the caption stays once the three setup challenges are done
+            var g = Play.Saved(answered, answered, 4 * Play.Hour);
+            Play.Boot(g);
+            Assert.True(Play.Until(() => Play.Text("TimeText") != ""));
+            Play.Run(0.5f);
+            var left = TimeSpan.FromMilliseconds(g.ChoicePoints[answered].ForTime - Play.Now);
+            Assert.InRange(TimeSpan.Parse(Play.Text("TimeText")), left - TimeSpan.FromSeconds(3), left + TimeSpan.FromSeconds(1));
+            Assert.Equal("Warm-up done! Next challenge in", Play.Text("CaptionText"));
+        }
     }
 
     [Fact]
@@ -253,6 +255,16 @@ public class JobTests {
         Assert.Equal(("TitleScene", null), (SceneManager.GetSceneByName("TitleScene").name, SceneManager.GetSceneByName("MainScene").name));
         Assert.True(Play.Until(() => Play.Runner?.Game != null));
         Assert.Equal((-1, -1), (Play.Runner.Game.CharacterId, Play.Runner.Game.GoalId));
+
+        g = Play.Saved(10, 10, 180000); // one tick left, 6 s long, ending 3 s from now
+        g.End = Play.Now + 3000;
+        g.Start = g.End - 1800000;
+        g.CurrentState.AtTime = g.End - 6000;
+        Play.Boot(g);
+        Play.Run(0.05f); // a frame inside the last tick
+        System.Threading.Thread.Sleep((int)Math.Max(0, g.End - Play.Now) + 100);
+        Assert.True(Play.Until(() => Play.Text("ResultText") != null)); // the next frame is past the end
+        Assert.Contains(Play.Runner.Game.CurrentState.FinalBalanceFormatted(), Play.Text("ResultText"));
     }
 
     [Fact]
@@ -340,6 +352,21 @@ public class JobTests {
         Play.Run(1);
         Assert.True(Vector3.Distance(to.position, cam.position) < 0.001f && Play.Angle(to.rotation, cam.rotation) < 0.1f);
         Assert.Equal(new[] { LocationName.Reaction }, arrivals);
+
+        arrivals.Clear(); // a second move stops the first: one arrival, once the camera is there
+        CameraParent.MoveToPresetLocation(LocationName.Default, 1f);
+        Play.Run(0.5f);
+        CameraParent.MoveToPresetLocation(LocationName.ChoiceIntro, 1f);
+        Play.Run(0.6f);
+        Assert.Empty(arrivals);
+        Play.Run(0.5f);
+        Assert.Equal(new[] { LocationName.ChoiceIntro }, arrivals);
+
+        var bubble = Object.FindObjectOfType<ThoughtBubble>(); // a destroyed bubble leaves the camera's events
+        Object.Destroy(bubble.gameObject);
+        Engine.RunFrame(0.05f);
+        var handlers = CameraParent.OnReachedNewPosition.GetInvocationList().Concat(CameraParent.OnBeganMoveTo.GetInvocationList());
+        Assert.DoesNotContain(handlers, h => ReferenceEquals(h.Target, bubble));
     }
 
     [Fact]
@@ -377,8 +404,11 @@ public class JobTests {
         Assert.Equal(0.5f, puppet.position.x, 3);
 
         var arm = Play.Find<Renderer>("Arm");
+        arm.gameObject.AddComponent<Rigidbody>();
+        arm.gameObject.layer = 5;
         Assert.True(Play.Until(() => !arm.enabled)); // physics: the copy shows
         Assert.True(Play.Find<Renderer>("Arm(Clone)").enabled);
+        Assert.Equal((5, 0), (arm.gameObject.layer, Play.Find<Renderer>("Arm(Clone)").gameObject.layer)); // the copy collides
         Assert.True(Play.Until(() => NotificationManager.Scheduled.Any(n => n.Title == "Hi there Assembly!")));
         Assert.InRange(Time.time - start, 9.8f, 10.2f);
         Assert.Equal(10, NotificationManager.Scheduled.Last().Delay.TotalSeconds);
@@ -387,6 +417,15 @@ public class JobTests {
         Assert.False(material.IsKeywordEnabled("NO_REFLECTIONS")); // 20 fps is enough
         Assert.True(Play.Until(() => material.IsKeywordEnabled("NO_REFLECTIONS"), 21, 0.1f));
         Assert.False(reflection.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Job14_LowFpsWithoutReflectionCamera() {
+        Play.Boot(Play.Saved(0));
+        var post = Object.FindObjectOfType<PostProcessing>();
+        typeof(PostProcessing).GetField("reflectionCamera", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(post, null);
+        AdaptiveQuality.OnFpsTooLow(null, EventArgs.Empty);
+        Assert.True(Play.Field<Material>(post, "ppMaterial").IsKeywordEnabled("NO_REFLECTIONS"));
     }
 
     [Fact]

@@ -12,7 +12,7 @@ public class RuleTests {
     static readonly string Json = "{'initialState':{'BankBalance':777},"
         + "'choices':[{'id':1,'answer':'a'},{'id':2,'answer':'b'},{'id':1,'answer':'dup'}],"
         + "'challenges':[" + string.Join(",", Enumerable.Range(1, 12).Select(i => "{'id':" + i + "}")) + "],"
-        + "'statusUpdates':[{'id':1},{'id':0}],"
+        + "'statusUpdates':[{'id':1,'propId':7},{'id':0}],"
         + "'goals':[{'id':1,'outcomes':[{'balance':500,'result':'A {$balance}','mood':3},{'balance':100,'result':'B','mood':2},"
         + "{'balance':0,'result':'C {$balance}','mood':1},{'balance':50,'result':'D','mood':0}]},"
         + "{'id':2,'outcomes':[{'balance':100,'result':'E','mood':4}]}]}";
@@ -157,7 +157,7 @@ public class RuleTests {
         p[0].DecisionId = 5; p[1].DecisionId = 6; p[3].DecisionId = 7;
         Assert.Equal((2, false), (g.ChallengesComplete(), g.SetupPhaseComplete()));
         p[2].DecisionId = 8;
-        Assert.Equal((4, false), (g.ChallengesComplete(), g.SetupPhaseComplete()));
+        Assert.Equal((4, true), (g.ChallengesComplete(), g.SetupPhaseComplete())); // still past the setup phase
         p[3].DecisionId = 0;
         Assert.Equal((3, true), (g.ChallengesComplete(), g.SetupPhaseComplete()));
     }
@@ -199,7 +199,7 @@ public class RuleTests {
         Assert.Null(d.GetChoiceById(99));
         Assert.Null(d.GetChallengeById(99));
         Assert.Null(d.GetGoalById(99));
-        Assert.NotNull(d.GetStatusUpdateById(1));
+        Assert.Equal(7, d.GetStatusUpdateById(1).propId);
         Assert.Null(d.GetStatusUpdateById(0)); // listed, but 0 means none
         Assert.Null(d.GetStatusUpdateById(-1));
         Assert.Null(d.GetStatusUpdateById(5));

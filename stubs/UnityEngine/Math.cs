@@ -195,6 +195,7 @@ namespace UnityEngine
         public static float Abs(float f) => System.MathF.Abs(f);
         public static float Pow(float f, float p) => System.MathF.Pow(f, p);
         public static int Min(int a, int b) => a < b ? a : b;
+        public static float Max(float a, float b) => a > b ? a : b;
         public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float MoveTowards(float current, float target, float maxDelta) =>

@@ -165,6 +165,11 @@ namespace UnityEngine
             c.Step();
             return c;
         }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            routine.done = true;
+        }
     }
 
     public enum Space { World, Self }

@@ -52,9 +52,13 @@ namespace Elroro.Data
 
                 foreach (var choiceId in challenge.choices)
                 {
-                    // Linear search that can return null if a challenge names a missing choice id.
+                    // Linear search that returns null if a challenge names a missing choice id; such
+                    // ids are skipped.
                     var choice = System.Array.Find(choices, element => element.id == choiceId);
-                    UnityEngine.Debug.LogFormat("Choice {0}: {1}", choice.id, choice.answer);
+                    if (choice != null)
+                    {
+                        UnityEngine.Debug.LogFormat("Choice {0}: {1}", choice.id, choice.answer);
+                    }
                 }
             }
         }
@@ -152,12 +156,6 @@ namespace Elroro.Data
 
             foreach (var data in statusUpdates)
             {
-                // JSON deserialization leaves a missing prop as 0, so 0 is turned into null to
-                // mean no prop.
-                if(data.propId == 0)
-                {
-                    data.propId = null;
-                }
                 AddToMap(StatusUpdateMap, data.id, data);
             }
 
@@ -231,7 +229,11 @@ namespace Elroro.Data
         public int id;
         public int animationId;
         public int cameraPositionId;
-        public int? propId;
+        /// <summary>
+        /// A plain int, since JsonUtility skips nullable fields; a missing prop reads as 0, which
+        /// means no prop.
+        /// </summary>
+        public int propId;
         public string color;
     }
 
