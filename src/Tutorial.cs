@@ -45,10 +45,11 @@ public class Tutorial : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		// A challenge intro already shown takes no Continue.
-		if(ChallengeIntro == null)
-			m_ContinueButton.Clicked += Next;
-		if(CurrentText == null && ChallengeIntro == null && IntroTexts != null)
+		// A challenge intro already shown takes no Continue and no second page.
+		if(ChallengeIntro != null)
+			return;
+		m_ContinueButton.Clicked += Next;
+		if(CurrentText == null && IntroTexts != null)
 			TransitionToNextPage();
 		
 	}
