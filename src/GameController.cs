@@ -360,10 +360,10 @@ public class GameController : MonoBehaviour
         {
             bShouldPlayIntro = false;
             CameraParent.MoveToPresetLocation(LocationName.CharacterSelection, 1);
-            GameObject chooseCharactre = Instantiate(ChooseCharacterPrefab, overlayParent.transform, false);
+            GameObject chooseCharacter = Instantiate(ChooseCharacterPrefab, overlayParent.transform, false);
             // Index 0 puts the overlay first among the overlay parent's children.
-            chooseCharactre.transform.SetSiblingIndex(0);
-            charController = chooseCharactre.GetComponent<ChooseCharacter>();
+            chooseCharacter.transform.SetSiblingIndex(0);
+            charController = chooseCharacter.GetComponent<ChooseCharacter>();
             charController.CharacterChosen += CharacterChosen;
             
         }

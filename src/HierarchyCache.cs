@@ -37,7 +37,7 @@ public class HierarchyCache
         Transform[] transforms = root.GetComponentsInChildren<Transform>();
         foreach (var myTransform in transforms)
         {
-            AddChildTransfromToCache(myTransform, myTransform);
+            AddChildTransformToCache(myTransform, myTransform);
         }
     }
 
@@ -59,7 +59,7 @@ public class HierarchyCache
             {
                 if (originalTransform.position == duplicateTransform.position && originalTransform.rotation == duplicateTransform.rotation)
                 {
-                    AddChildTransfromToCache(originalTransform, duplicateTransform);
+                    AddChildTransformToCache(originalTransform, duplicateTransform);
                 }
             }
         }
@@ -68,7 +68,7 @@ public class HierarchyCache
     }
     
 
-    void AddChildTransfromToCache(Transform original, Transform child)
+    void AddChildTransformToCache(Transform original, Transform child)
     {
         Rigidbody rigidbody = child.GetComponent<Rigidbody>();
         MeshFilter meshFilter = child.GetComponent<MeshFilter>();
