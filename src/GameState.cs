@@ -134,16 +134,16 @@ public class GameState {
         into.AtTime = (into.LastTick ?? into.AtTime) + (long)gen.TickInterval.TotalMilliseconds;
         into.LastTick = into.AtTime;
 
-        var scaledIncome = (long)((double)this.Income / ((double)gen.TicksPerCycle));
-        var scaledExpenses = (long)((double)this.Expenses / ((double)gen.TicksPerCycle));
+        var scaledIncome = (long)((double)this.Income / gen.TicksPerCycle);
+        var scaledExpenses = (long)((double)this.Expenses / gen.TicksPerCycle);
 
-        var bankInterestEarned = (long)((double)this.BankBalance * this.BankInterestRate * (double)gen.InterestTickRatio);
+        var bankInterestEarned = (long)(this.BankBalance * this.BankInterestRate * gen.InterestTickRatio);
         // Clamped so a negative bank balance never produces negative interest.
         bankInterestEarned = Math.Max(bankInterestEarned, 0);
         
         // 50% of the debt balance accumulates interest
         // (this is because we only pay the min payment)
-        var debtInterestEarned = (long)((double)this.DebtBalance * 0.50f * this.DebtInterestRate * (double)gen.InterestTickRatio);
+        var debtInterestEarned = (long)((double)this.DebtBalance * 0.50f * this.DebtInterestRate * gen.InterestTickRatio);
         // Debt interest is likewise never negative.
         debtInterestEarned = Math.Max(debtInterestEarned, 0L);
 

@@ -125,7 +125,7 @@ public class MainCharacterAnimation : MonoBehaviour
 		int newValueAsInt = UnityEngine.Random.Range(0, maxValue);
 		// Spreads 0..maxValue-1 over 0..1: for 3 the values are 0, 0.5 and 1. A maxValue of 1
 		// gives 0/0 = NaN, which is replaced with 0.
-		float newValueAsFloat = (float) newValueAsInt / (float)(maxValue - 1);
+		float newValueAsFloat = (float) newValueAsInt / (maxValue - 1);
 		if(float.IsNaN(newValueAsFloat))
 		{
 			newValueAsFloat = 0f;

@@ -39,11 +39,11 @@ public class ProgressPanel : MonoBehaviour {
 				Vector2 lp = rt.anchoredPosition;
 				// Index 6 sits at x = 0, and each step moves the strip 50 units left. For example,
 				// index 8 gives x = -100.
-				lp.x = (float)(CurrentIdx - 6) * -50.0f;
+				lp.x = (CurrentIdx - 6) * -50.0f;
 				rt.anchoredPosition = lp;
 				foreach( Image im in Pills )
 				{
-					float x = ((RectTransform)im.rectTransform).localPosition.x;
+					float x = im.rectTransform.localPosition.x;
 					float dist = Mathf.Abs( x + lp.x);
 					Color c = im.color;
 					// Alpha fades with a pill's distance from centre. A pill 100 units away gets

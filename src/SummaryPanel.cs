@@ -126,7 +126,7 @@ public class SummaryPanel : MonoBehaviour {
 	
 	void SetNeedleTarget(long currentBalance, long goalBalance) {
 		// Fraction of the goal: 250 of 1000 gives 0.25, which NeedleRange maps to a Z angle.
-		var percent = (double)currentBalance / (double)goalBalance;
+		var percent = (double)currentBalance / goalBalance;
 		float rotZ = NeedleRange.Evaluate((float)percent);
 		NeedleTargetRotZ = rotZ;
 	}
@@ -155,7 +155,7 @@ public class SummaryPanel : MonoBehaviour {
 		Debug.Log("calling close");
 		if(this.runner != null)
 			this.runner.UpdateEvent -= OnUpdate;
-		var animator = ((Image)m_Panel).GetComponent<Animator>();
+		var animator = m_Panel.GetComponent<Animator>();
 		animator.SetTrigger("Out");
 		GameObject.Destroy(this.gameObject, 0.25f);
 	}
