@@ -64,8 +64,7 @@ public class CameraParent : MonoBehaviour
 
     public static TransformAnalogue GetTransform(LocationName n)
     {
-        TransformAnalogue a = transformEnumMap[n];
-        return a;
+        return transformEnumMap[n];
     }
 
     private static CameraParent instance;

@@ -163,8 +163,7 @@ class EventProcessor
         var resolved = e as ResolveChoiceArgs;
         if (resolved != null)
         {
-            var s = resolved.Choice;
-            PendingInteraction.Event.DecisionId = s;
+            PendingInteraction.Event.DecisionId = resolved.Choice;
 
             // we can only do this after we know the state transition for the choice
 

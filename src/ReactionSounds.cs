@@ -33,8 +33,7 @@ public class ReactionSounds : MonoBehaviour {
             var idx = System.Array.IndexOf(animationIds, animationId);
             if (idx < 0) return;
 
-            var audioClip = oneShots[idx];
-            currentlyLoadedClip = audioClip;
+            currentlyLoadedClip = oneShots[idx];
             if (currentlyLoadedClip != null) {
                 currentlyLoadedClip.LoadAudioData();
             }

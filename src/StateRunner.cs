@@ -117,10 +117,10 @@ public class StateRunner : MonoBehaviour {
         // Create an event generator with the current game state
         this.Gen = new EventGenerator(Game, Game.CurrentState);
 
-        var proc = this.Proc = new EventProcessor(Gen, Game.CurrentState);
+        this.Proc = new EventProcessor(Gen, Game.CurrentState);
 
-        proc.InteractionSignal += OnInteractionSignal;
-        proc.UpdateSignal += OnUpdateSignal;
+        Proc.InteractionSignal += OnInteractionSignal;
+        Proc.UpdateSignal += OnUpdateSignal;
     }
 
     public void OnInteractionSignal(object sender, EventArgs e) {

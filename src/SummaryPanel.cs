@@ -127,8 +127,7 @@ public class SummaryPanel : MonoBehaviour {
 	void SetNeedleTarget(long currentBalance, long goalBalance) {
 		// Fraction of the goal: 250 of 1000 gives 0.25, which NeedleRange maps to a Z angle.
 		var percent = (double)currentBalance / goalBalance;
-		float rotZ = NeedleRange.Evaluate((float)percent);
-		NeedleTargetRotZ = rotZ;
+		NeedleTargetRotZ = NeedleRange.Evaluate((float)percent);
 	}
 	
 	void UpdateNeedleRotation() {
