@@ -124,7 +124,7 @@ public class CameraParent : MonoBehaviour
             float xShift = 0.3f;
             float currentX = offsets[offsetCounter] * xShift;
             // Cycles left, centre, right: x shifts -0.3, 0, then 0.3, and repeats.
-            offsetCounter = (offsetCounter + 1) % 3;
+            offsetCounter = (offsetCounter + 1) % offsets.Length;
             // currentTargetLocation is left unchanged, so events report the previous target.
             MoveToPositionAndRotation(t.position + new Vector3(currentX, 0, 0), t.rotation, 0f, Ease.SmootherStep);
         }

@@ -110,7 +110,7 @@ public class Marionette : MonoBehaviour
 
         // The stick value in -1..1 is multiplied by degrees per radian, so full deflection tilts
         // about 57 degrees.
-        Quaternion rotation = Quaternion.Euler(new Vector3(leftStickX * 57.295779513f, 0, leftStickY * 57.295779513f));
+        Quaternion rotation = Quaternion.Euler(new Vector3(leftStickX * Mathf.Rad2Deg, 0, leftStickY * Mathf.Rad2Deg));
         rotation = startingRotation * rotation;
 
         // A full trigger shortens the string to 75% of rest length (1 - 1 * 0.25), at no more than

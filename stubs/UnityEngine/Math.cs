@@ -190,6 +190,7 @@ namespace UnityEngine
         public const float PI = System.MathF.PI;
         public const float Infinity = float.PositiveInfinity;
         public const float NegativeInfinity = float.NegativeInfinity;
+        public const float Rad2Deg = 57.29578f;
 
         public static float Sin(float f) => System.MathF.Sin(f);
         public static float Abs(float f) => System.MathF.Abs(f);
