@@ -81,7 +81,7 @@ namespace UnityEngine
 
         static float Deg(float rad)
         {
-            float a = rad * (180f / Mathf.PI) % 360f;
+            float a = rad * Mathf.Rad2Deg % 360f;
             return a < 0f ? a + 360f : a;
         }
 
